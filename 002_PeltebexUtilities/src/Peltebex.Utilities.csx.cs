@@ -69,11 +69,15 @@ namespace Peltebex.Utilities
 
 		byte[] AjustBitmapSize(byte[] imageBytes, int maxWidth, int maxHeight)
 		{
+			MemoryStream ms = null, newMs = null;
+			Image img = null;
+			Bitmap bmp = null;
+			Graphics g = null;
 			try
 			{
-				var ms = new MemoryStream(imageBytes);
-				var img = Image.FromStream(ms);
-				var newMs = new MemoryStream();
+				ms = new MemoryStream(imageBytes);
+				img = Image.FromStream(ms);
+				newMs = new MemoryStream();
 				newMs.SetLength(0);
 				// Max Image size
 				if (img.Width <= maxWidth && img.Height <= maxHeight)
@@ -89,8 +93,8 @@ namespace Peltebex.Utilities
 					maxHeight = (int)(img.Height * scale);
 				}
 
-				var bmp = new Bitmap(maxWidth, maxHeight);
-				var g = Graphics.FromImage(bmp);
+				bmp = new Bitmap(maxWidth, maxHeight);
+				g = Graphics.FromImage(bmp);
 				g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
 				g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
 				g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBilinear;
@@ -105,6 +109,11 @@ namespace Peltebex.Utilities
 			}
 			finally
 			{
+				g?.Dispose();
+				bmp?.Dispose();
+				newMs?.Dispose();
+				img?.Dispose();
+				ms?.Dispose();
 			}
 		}
 
