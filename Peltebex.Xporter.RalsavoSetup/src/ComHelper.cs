@@ -10,7 +10,7 @@ namespace Peltebex.Xporter.RalsavoSetup
     public class ComHelper : IComHelper
     {
 
-        private LorreTix _helper;
+        private XporterServicesHelper _helper;
 
         public void XporterServicesRestore()
         {
@@ -29,7 +29,7 @@ namespace Peltebex.Xporter.RalsavoSetup
                 throw new Exception("XporterServicesSaveAndStop has already been called");
             }
 
-            _helper = new LorreTix(false);
+            _helper = new XporterServicesHelper(false);
 
             return _helper.XporterServicesSaveAndStop();
         }

@@ -5,13 +5,13 @@ using System.ServiceProcess;
 
 namespace Peltebex.Utilities
 {
-    public class LorreTix
+    public class XporterServicesHelper
     {
         static readonly TimeSpan C_Timeout = TimeSpan.FromSeconds(30);
         bool _throwOnError;
         List<ServiceController> _stoppedServices = new List<ServiceController>();
 
-        public LorreTix(bool throwOnError) { _throwOnError = throwOnError; }
+        public XporterServicesHelper(bool throwOnError) { _throwOnError = throwOnError; }
 
         public bool XporterServicesSaveAndStop()
         {
