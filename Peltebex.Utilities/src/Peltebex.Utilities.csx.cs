@@ -87,8 +87,8 @@ namespace Peltebex.Utilities
 				}
 				else
 				{
-					double scale = Math.Min((double)maxWidth / (double)img.Width,
-							   (double)maxHeight / (double)img.Height);
+					double scale = Math.Min((double)maxWidth / img.Width,
+							   (double)maxHeight / img.Height);
 					maxWidth = (int)(img.Width * scale);
 					maxHeight = (int)(img.Height * scale);
 				}
